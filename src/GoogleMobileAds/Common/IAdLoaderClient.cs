@@ -1,0 +1,18 @@
+/*
+ * Loader contract: LoadAd takes a request, and results arrive through the loaded or failed events.
+ */
+using System;
+
+using GoogleMobileAds.Api;
+
+namespace GoogleMobileAds.Common
+{
+    public interface IAdLoaderClient
+    {
+        event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+
+        event EventHandler<CustomNativeEventArgs> OnCustomNativeTemplateAdLoaded;
+
+        void LoadAd(AdRequest request);
+    }
+}
