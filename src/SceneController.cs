@@ -447,6 +447,7 @@ public class SceneController : MonoBehaviour {
         for (int i = 0; i < 15; ++i) {
             KnifeIcon[i] = Instantiate(Resources.Load("KnifeIcon"), ItemButton[i].transform) as GameObject;
             KnifeIcon[i].GetComponent<Image>().sprite = Resources.Load("Icons/knife" + (i + 1), typeof(Sprite)) as Sprite;
+            PriceText[i].text = Price[i].ToString();
             if (KnifeEnabled[i]) {
                 KnifeIcon[i].GetComponent<Image>().color = Color.white;
                 PriceText[i].enabled = false;
