@@ -13,7 +13,7 @@ public static class Player
     static readonly (Color color, string name)[] Colors = {
         (Color.white, "white"), (Color.red, "red"), (Color.black, "black"), (Color.magenta, "magenta"),
         (new Color32(0, 0, 0, 88), "grey"), (new Color32(27, 231, 0, 255), "green"),
-        (new Color32(203, 226, 9, 255), "yellow"), (new Color32(0, 0, 0, 0), "clear") };
+        (new Color32(203, 226, 9, 255), "yellow") };
 
     /// <summary>
     /// What a click on the button does, as the scene's buttons are wired: it is selected and
@@ -76,7 +76,8 @@ public static class Player
         var parts = new List<string> { t.name };
         if (t.localPosition.y != 0 || top) parts.Add($"@{t.localPosition.y:0.#}" + (t.localPosition.z != 0 ? $" z {t.localPosition.z:0.#}" : ""));
         if (t.localRotation.angle > 0.5f) parts.Add($"turned {t.localRotation.angle:0}°");
-        if (image != null && image.enabled)
+        bool shown = image != null && image.enabled && image.color.a > 0;
+        if (shown)
         {
             if (image.sprite != null) parts.Add(image.sprite.name);
             if (image.color != Color.white) parts.Add(ColorName(image.color));
@@ -85,7 +86,7 @@ public static class Player
             parts.Add($"\"{text.text}\"" + (text.color.a < 1 ? $" alpha {text.color.a:0.00}" : ""));
         var children = Children(t, false);
         if (children != "") parts.Add("{" + children + "}");
-        bool hidden = image != null && !image.enabled || text != null && parts.Count == (top ? 2 : 1);
+        bool hidden = image != null && !shown || text != null && parts.Count == (top ? 2 : 1);
         return hidden && children == "" ? null : string.Join(" ", parts);
     }
 

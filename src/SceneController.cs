@@ -529,7 +529,7 @@ public class SceneController : MonoBehaviour {
             return;
         }
         do {
-            randomKnife = UnityEngine.Random.Range(2, 20);
+            randomKnife = UnityEngine.Random.Range(1, 20);
         } while (unlockedList.Contains(randomKnife));
         
         KnifeEnabled[randomKnife] = true;
