@@ -77,7 +77,7 @@ public abstract class Game : IDisposable
                 continue;
             var thrown = SceneController.Knife;
             Player.Tap();
-            while (thrown.GetComponent<SceneObject>().IsThrown && thrown.transform.position.y < 64) Engine.Frame();
+            for (int j = 0; j < 120 && thrown.GetComponent<SceneObject>().IsThrown && thrown.transform.position.y < 64; j++) Engine.Frame();
             return thrown;
         }
         throw new Exception("no chance to throw");

@@ -120,10 +120,12 @@ public class Jobs : Game
         Assert.True(Happened("sound victim_hit"));
         Assert.Equal((Color)new Color32(0, 0, 0, 88), Image("[UI] Game/VictimHP2").color);
         Assert.Equal("Blood(Clone)", knife.transform.GetChild(0).name);
+        Wait(0.5f);
         Throw(false);
         Assert.Equal("0", Coins);
         Assert.Equal(0, SceneController.ScoreCount);
         var victim = SceneController.Victim.transform;
+        Wait(0.5f);
         Throw(false);
         Wait(0.5f);
         Assert.InRange(victim.rotation.angle, 89, 91);

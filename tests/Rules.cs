@@ -2,6 +2,7 @@
  * The rules, branches and error paths that the jobs rest on.
  */
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -92,11 +93,10 @@ public class Rules : Game
     {
         Press("PlayButton");
         var villain = SceneController.Villain.GetComponent<SceneObject>();
-        Wait(0.05f);
-        int first = Math.Sign(villain.Speed.y);
-        while (villain.Speed.y != 0) Engine.Frame();
-        Wait(0.05f);
-        Assert.Equal(-first, Math.Sign(villain.Speed.y));
+        var swings = new List<int>();
+        for (int i = 0; i < 60; i++, Engine.Frame())
+            if (villain.Speed.y != 0 && (swings.Count == 0 || swings[^1] != Math.Sign(villain.Speed.y))) swings.Add(Math.Sign(villain.Speed.y));
+        Assert.True(swings.Count >= 3);
     }
 
     [Fact]
@@ -116,7 +116,7 @@ public class Rules : Game
         for (int level = 2; level <= 5; level++) SceneController.StartLevel(level);
         Assert.Equal(new[] { 1, 2, 3, 4, 5 }, SceneController.EnvList.OrderBy(e => e));
         int last = SceneController.EnvList[4];
-        SceneController.StartLevel(6);
+        Assert.True(Task.Run(() => SceneController.StartLevel(6)).Wait(5000));
         Assert.Equal(2, SceneController.EnvList.Distinct().Count());
         Assert.NotEqual(last, SceneController.EnvList[1]);
     }
