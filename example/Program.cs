@@ -17,7 +17,7 @@ for (string line; (line = Console.ReadLine()) != null;)
     Console.WriteLine("> " + line.Trim());
     try
     {
-        if (words[0] == "press" && words.Length > 1) Console.WriteLine(Player.Press(words[1]) ?? "");
+        if (words[0] == "press" && words.Length > 1) Console.Write(Player.Press(words[1]) is string refused ? refused + "\n" : "");
         else if (words[0] == "tap") Player.Tap();
         else if (words[0] == "wait" && words.Length > 1) Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
         else { Console.WriteLine("commands: press NAME, tap, wait SECONDS"); continue; }

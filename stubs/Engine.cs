@@ -25,8 +25,9 @@ namespace UnityEngine
         /// <summary>Mouse button 0 is down in this frame.</summary>
         public static bool Tapped;
 
-        /// <summary>Scaled and real seconds since the start.</summary>
-        public static double Now, RealNow;
+        /// <summary>Scaled seconds since the start; RealNow counts real ones.</summary>
+        public static double Now;
+        static double RealNow;
 
         static double fixedTime;
         static List<(IEnumerator routine, double until, bool real)> routines = new List<(IEnumerator, double, bool)>();
@@ -91,7 +92,7 @@ namespace UnityEngine
         /// <summary>Calls the method on every active MonoBehaviour, after Start on those that have not started.</summary>
         static void Call(string method)
         {
-            foreach (var b in Live<MonoBehaviour>().Where(b => !b.started))
+            foreach (var b in Live<MonoBehaviour>().Where(b => !b.started && b.enabled))
             {
                 b.started = true;
                 Invoke(b, "Start");

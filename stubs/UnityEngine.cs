@@ -162,7 +162,7 @@ namespace UnityEngine
         internal Transform parentTransform;
         internal List<Transform> children = new List<Transform>();
 
-        public Transform parent { get => parentTransform; set => SetParent(value); }
+        public Transform parent => parentTransform;
         internal Transform root => parent == null ? this : parent.root;
         internal Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
 
@@ -225,8 +225,6 @@ namespace UnityEngine
 
         internal static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         internal Vector3 Inverse => new Vector3(1 / x, 1 / y, 1 / z);
-
-        public override string ToString() => $"({x:0.#}, {y:0.#}, {z:0.#})";
     }
 
     /// <summary>Euler angles in degrees, applied z, then x, then y.</summary>
