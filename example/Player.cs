@@ -82,11 +82,12 @@ public static class Player
             if (image.sprite != null) parts.Add(image.sprite.name);
             if (image.color != Color.white) parts.Add(ColorName(image.color));
         }
-        if (text != null && text.enabled && text.color.a > 0 && text.text != "")
+        bool written = text != null && text.enabled && text.color.a > 0 && text.text != "";
+        if (written)
             parts.Add($"\"{text.text}\"" + (text.color.a < 1 ? $" alpha {text.color.a:0.00}" : ""));
         var children = Children(t, false);
         if (children != "") parts.Add("{" + children + "}");
-        bool hidden = image != null && !shown || text != null && parts.Count == (top ? 2 : 1);
+        bool hidden = image != null ? !shown : text != null && !written;
         return hidden && children == "" ? null : string.Join(" ", parts);
     }
 
