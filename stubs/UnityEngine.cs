@@ -33,7 +33,7 @@ namespace UnityEngine
             var copy = Clone((GameObject)original, parent);
             copy.name += "(Clone)";
             if (copy.inScene && copy.activeInHierarchy)
-                foreach (var c in copy.GetComponentsInChildren()) Engine.Invoke(c, "Awake");
+                foreach (var c in copy.GetComponentsInChildren().Where(c => c.gameObject.activeInHierarchy)) Engine.Invoke(c, "Awake");
             return copy;
         }
 
