@@ -59,7 +59,7 @@ public static class Player
             + $" ({game.Count(t => System.Math.Abs(t.position.y) > view)} off screen)");
         lines.Add("BG: " + GameObject.FindGameObjectWithTag("BG").name);
         lines.Add("audio: " + string.Join(", ", Engine.Live().Select(o => o.GetComponent<AudioSource>())
-            .Where(s => s?.clip != null).Select(s => $"{s.clip.name} {s.time:0.0}/{s.clip.length} s")));
+            .Where(s => s?.isPlaying == true).Select(s => $"{s.clip.name} {s.time:0.0}/{s.clip.length} s")));
         lines.Add("events: " + string.Join("; ", Engine.Log));
         Engine.Log.Clear();
         return string.Join("\n", lines);

@@ -1,6 +1,6 @@
 /*
  * Sets up AdMob on Start, loading a bottom banner and an interstitial, and uses Unity Ads for
- * rewarded videos. The interstitial is a static shared instance: showing it immediately requests a
+ * rewarded videos. The interstitial is a static shared instance: closing a shown one requests a
  * replacement, and each request destroys the previous one first. A finished rewarded video pays 50
  * coins, advances a watch counter that unlocks a random knife every third finish, and saves prefs.
  */
@@ -55,7 +55,7 @@ public class Ads : MonoBehaviour {
         if (Interstitial.IsLoaded())
         {
             Interstitial.Show();
-            RequestInterstitial();
+            Interstitial.OnAdClosed += (sender, args) => RequestInterstitial();
         }
     }
 

@@ -20,7 +20,7 @@ public class SoundController : MonoBehaviour
 
     void FixedUpdate()
     {
-        if (MusicSource.clip != null && MusicSource.time == MusicSource.clip.length)
+        if (MusicSource.clip != null && !MusicSource.isPlaying)
         {
             PlayMusic();
         }
@@ -56,6 +56,7 @@ public class SoundController : MonoBehaviour
     public static void StopMusic()
     {
         MusicSource.Stop();
+        MusicSource.clip = null;
     }
 
     public void PlaySound(string soundName)

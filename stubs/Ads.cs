@@ -1,10 +1,12 @@
 /*
  * Plain stand-ins for the two ad services: the mobile-ads plug-in's API (GoogleMobileAds.Api) and
  * Unity Ads (UnityEngine.Advertisements). No ad is fetched or shown: each call is written to the
- * engine's log, an interstitial is loaded as soon as it is asked for, and a rewarded video reports
- * Advertisement.result, Finished unless a test sets it to Skipped or Failed.
+ * engine's log, an interstitial is loaded as soon as it is asked for and, once shown, is closed in
+ * the next frame, and a rewarded video reports Advertisement.result, Finished unless a test sets it
+ * to Skipped or Failed.
  */
 using System;
+using System.Collections;
 using UnityEngine;
 
 namespace GoogleMobileAds.Api
@@ -40,7 +42,9 @@ namespace GoogleMobileAds.Api
 
     public class InterstitialAd
     {
-        bool loaded;
+        bool loaded, shown;
+
+        public event EventHandler<EventArgs> OnAdClosed;
 
         public InterstitialAd(string adUnitId) { }
 
@@ -52,9 +56,28 @@ namespace GoogleMobileAds.Api
 
         public bool IsLoaded() => loaded;
 
-        public void Show() => Engine.Log.Add("interstitial shown");
+        public void Show()
+        {
+            shown = true;
+            Engine.Log.Add("interstitial shown");
+            Engine.Resume(Close());
+        }
 
-        public void Destroy() => loaded = false;
+        /// <summary>The player closes the shown ad in the next frame, unless it was destroyed first.</summary>
+        IEnumerator Close()
+        {
+            yield return null;
+            if (!shown) yield break;
+            shown = false;
+            Engine.Log.Add("interstitial closed");
+            OnAdClosed?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Destroy()
+        {
+            if (shown) Engine.Log.Add("interstitial destroyed while shown");
+            loaded = shown = false;
+        }
     }
 
     public class AdFailedToLoadEventArgs : EventArgs { }

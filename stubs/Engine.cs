@@ -69,8 +69,9 @@ namespace UnityEngine
             DG.Tweening.ShortcutExtensions.Advance((float)scaled);
             foreach (var source in Live<AudioSource>().Where(s => s.playing))
             {
-                source.time = Math.Min(source.time + FrameTime, source.clip.length);
+                source.time += FrameTime;
                 source.playing = source.time < source.clip.length;
+                if (!source.playing) source.time = 0;
             }
             foreach (var o in Objects.ToList())
             {

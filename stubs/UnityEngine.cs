@@ -399,6 +399,8 @@ namespace UnityEngine
         public float time;
         internal bool playing;
 
+        public bool isPlaying => playing;
+
         public void Play()
         {
             time = 0;

@@ -49,7 +49,7 @@ public class Jobs : Game
         Assert.Contains(scene, n => n.StartsWith("Villain"));
         Assert.Equal(-45, SceneController.Knife.transform.position.y);
         Assert.StartsWith("loop", SoundController.MusicSource.clip.name);
-        Assert.Equal(new[] { "interstitial shown", "interstitial requested" }, Engine.Log.Where(e => e.StartsWith("interstitial")));
+        Assert.Equal(new[] { "interstitial shown", "interstitial closed", "interstitial requested" }, Engine.Log.Where(e => e.StartsWith("interstitial")));
     }
 
     [Fact]
@@ -134,6 +134,8 @@ public class Jobs : Game
         Assert.True(Shown("[UI] Main Menu"));
         Assert.Equal("score: 0", Text("[UI] Main Menu/ScoreText").text);
         Assert.True(Happened("stop loop") && Happened("interstitial shown"));
+        Wait(0.1f);
+        Assert.False(SoundController.MusicSource.isPlaying);
     }
 
     [Fact]
