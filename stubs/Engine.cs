@@ -67,11 +67,11 @@ namespace UnityEngine
                     Resume(r.routine);
                 }
             DG.Tweening.ShortcutExtensions.Advance((float)scaled);
-            foreach (var source in Live<AudioSource>().Where(s => s.playing))
+            foreach (var source in Live<AudioSource>().Where(s => s.isPlaying))
             {
                 source.time += FrameTime;
-                source.playing = source.time < source.clip.length;
-                if (!source.playing) source.time = 0;
+                source.isPlaying = source.time < source.clip.length;
+                if (!source.isPlaying) source.time = 0;
             }
             foreach (var o in Objects.ToList())
             {

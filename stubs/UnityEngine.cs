@@ -392,26 +392,24 @@ namespace UnityEngine
         public static float volume = 1f;
     }
 
-    /// <summary>Plays nothing: the loop advances time while playing, and it stays at the clip's length at its end.</summary>
+    /// <summary>Plays nothing: the loop advances time while playing; at the clip's end it stops and time goes back to 0.</summary>
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public float time;
-        internal bool playing;
-
-        public bool isPlaying => playing;
+        public bool isPlaying { get; internal set; }
 
         public void Play()
         {
             time = 0;
-            playing = true;
+            isPlaying = true;
             Engine.Log.Add("sound " + clip.name + (AudioListener.volume == 0 ? " (muted)" : ""));
         }
 
         public void Stop()
         {
             time = 0;
-            playing = false;
+            isPlaying = false;
             Engine.Log.Add("stop " + clip?.name);
         }
     }
