@@ -82,7 +82,7 @@ public class HitDetection : MonoBehaviour {
 						}
 					}
 
-					StartCoroutine (SceneController.StartNexLevel (0.8f));
+					StartCoroutine (SceneController.StartNextLevel (0.8f));
 				}
 			}
 		}

@@ -422,7 +422,7 @@ public class SceneController : MonoBehaviour {
         Villain.transform.SetParent(GameScene.transform);
     }
 
-    public static IEnumerator StartNexLevel(float delay) {
+    public static IEnumerator StartNextLevel(float delay) {
         yield return new WaitForSeconds(delay);
         ClearScene();
         Lvl++;
