@@ -385,15 +385,15 @@ public class SceneController : MonoBehaviour {
         }
 
 
-        int randomEnv2 = 0, newEnv = 0, randVictim = 0, randVillain = 0;
+        int randEnv = 0, cageIndex = 0, randVictim = 0, randVillain = 0;
         // RANDOM ENVIRONMENT!!!!
         do {
-           randomEnv2 = UnityEngine.Random.Range(1,6);
-        } while (EnvList.Contains(randomEnv2));
-        EnvList.Add(randomEnv2);
+           randEnv = UnityEngine.Random.Range(1,6);
+        } while (EnvList.Contains(randEnv));
+        EnvList.Add(randEnv);
 
-        newEnv = randomEnv2;
-        newEnv = newEnv == 5 ? 2 : newEnv;
+        cageIndex = randEnv;
+        cageIndex = cageIndex == 5 ? 2 : cageIndex;
         
         do {
             randVictim = UnityEngine.Random.Range(1,11);
@@ -405,16 +405,16 @@ public class SceneController : MonoBehaviour {
         } while (VillainList.Contains(randVillain));
         VillainList.Add(randVillain);
         
-        Environment = Instantiate(Resources.Load("Environment" + randomEnv2)) as GameObject;
+        Environment = Instantiate(Resources.Load("Environment" + randEnv)) as GameObject;
         Environment.transform.position = EnvironmentPos;
         Environment.transform.SetParent(GameScene.transform);
-        SetBG(randomEnv2);
+        SetBG(randEnv);
 
-        Cage = Instantiate(Resources.Load("Cage" + newEnv)) as GameObject;
+        Cage = Instantiate(Resources.Load("Cage" + cageIndex)) as GameObject;
         Cage.transform.position = CagePos;
         Cage.transform.SetParent(GameScene.transform);
 
-        Victim = Instantiate(Resources.Load("Sacrifice" + randomEnv2)) as GameObject;
+        Victim = Instantiate(Resources.Load("Sacrifice" + randEnv)) as GameObject;
         Victim.transform.position = VictimPos;
         Victim.transform.SetParent(GameScene.transform);
 
