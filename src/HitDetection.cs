@@ -34,7 +34,7 @@ public class HitDetection : MonoBehaviour {
 				Hit (col.gameObject, -1);
 
 				//Blood
-				GameObject blood = (GameObject)Instantiate (Resources.Load ("Blood"), col.transform);
+				Instantiate (Resources.Load ("Blood"), col.transform);
 				SceneController.SController.PlaySound ("victim_hit");
 				transform.DOShakePosition (0.5f, 1f, 10, 90, false, true);
 				// Indexing before the decrement greys the last lit icon: with 3 health, icon 2

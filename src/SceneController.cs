@@ -144,8 +144,7 @@ public class SceneController : MonoBehaviour {
     }
 
     private void Update() {
-        EventSystem eventSystem = EventSystem.current;
-        GameObject selectedObject = eventSystem.currentSelectedGameObject;
+        GameObject selectedObject = EventSystem.current.currentSelectedGameObject;
 
         CurrentKnifeView.transform.Rotate(0f, -2f, 0f);
         CurrentKnifeView.transform.localPosition = new Vector3(0f, (1280 - Screen.height) / 6 - 218, KnifeViewZ);
@@ -213,8 +212,7 @@ public class SceneController : MonoBehaviour {
     }
 	
     public void ButtonPressed() {
-        EventSystem eventSystem = EventSystem.current;
-        GameObject selectedObject = eventSystem.currentSelectedGameObject;
+        GameObject selectedObject = EventSystem.current.currentSelectedGameObject;
         if (selectedObject.name == "PlayButton") {
             MainMenuCanvas.enabled = false;
             CurrentKnifeView.SetActive(false);
@@ -326,23 +324,20 @@ public class SceneController : MonoBehaviour {
             StartCoroutine(GameOver(0f));
         }
         if (selectedObject.name == "CloseAdsButton") {
-            (OtherAppFullscreenAds.GetComponent<RectTransform>()).DOLocalMoveY(1500f, 0f);
+            OtherAppFullscreenAds.GetComponent<RectTransform>().DOLocalMoveY(1500f, 0f);
             AdsCanvas.enabled = false;
         }
         if (selectedObject.name == "PrivacyButton") {
             Application.OpenURL("https://privacy.example/privacy-policy");
         }
         if (selectedObject.name == "OtherAppButton" || selectedObject.name == "PlayOtherAppButton") {
-            string url = "https://play.google.com/store/apps/details?id=com.example.otherapp";
-            Application.OpenURL(url);
+            Application.OpenURL("https://play.google.com/store/apps/details?id=com.example.otherapp");
         }
         if (selectedObject.name == "MoreButton") {
-            string url = "https://play.google.com/store/apps/developer?id=example_studio";
-            Application.OpenURL(url);
+            Application.OpenURL("https://play.google.com/store/apps/developer?id=example_studio");
         }
         if (selectedObject.name == "RateButton") {
-            string url = "https://play.google.com/store/apps/details?id=" + Application.identifier;
-            Application.OpenURL(url);
+            Application.OpenURL("https://play.google.com/store/apps/details?id=" + Application.identifier);
         }
         if (selectedObject.name == "GiftButton") {
             SureCanvas.enabled = true;
@@ -478,7 +473,7 @@ public class SceneController : MonoBehaviour {
                 break;
             }
             KnifeIcon[i].GetComponent<Image>().sprite = Resources.Load("Icons/knife" + (i + cur), typeof(Sprite)) as Sprite;
-            PriceText[i].text = Price[(i + cur-1)].ToString();
+            PriceText[i].text = Price[i + cur - 1].ToString();
             if (CurrentKnifeSkin == i + cur) {
                 ItemButton[i].GetComponent<Image>().color = new Color32(203, 226, 9, 255);
             } else {
@@ -614,7 +609,7 @@ public class SceneController : MonoBehaviour {
 
     private void RunOtherAppFullscreenAds() {
         AdsCanvas.enabled = true;
-        (OtherAppFullscreenAds.GetComponent<RectTransform>()).DOLocalMoveY(0f, 1f);
+        OtherAppFullscreenAds.GetComponent<RectTransform>().DOLocalMoveY(0f, 1f);
     }
 
     private void iPhoneXScreenFix() {
@@ -628,8 +623,7 @@ public class SceneController : MonoBehaviour {
         TitleText.transform.DOLocalMoveY(TitleText.transform.localPosition.y - 132f, 0f);
         ErrorText.transform.DOLocalMoveY(Coins.transform.localPosition.y - 85f, 0f);
         
-        GameObject[] allMovingUI = new GameObject[29];
-        allMovingUI = GameObject.FindGameObjectsWithTag("MovingUI");
+        GameObject[] allMovingUI = GameObject.FindGameObjectsWithTag("MovingUI");
         for (int i = 0; i < 29; i++) {
             allMovingUI[i].transform.DOLocalMoveY(allMovingUI[i].transform.localPosition.y - 197f, 0f);
         }
