@@ -89,7 +89,6 @@ public class SceneController : MonoBehaviour {
         Villain = GameObject.Find("Game Scene/VillainSample");
         Cage = GameObject.Find("Game Scene/CageSample");
         Environment = GameObject.Find("Game Scene/EnvironmentSample");
-        CurrentKnifeView = GameObject.Find("[UI] Main Menu/CurrentKnife");
         CurrentKnifeViewPos = CurrentKnifeView.transform.position;
         CurrentKnifeViewRot = CurrentKnifeView.transform.rotation;
         KnifePosition = Knife.transform.position;
@@ -618,7 +617,6 @@ public class SceneController : MonoBehaviour {
         GameObject.Find("Main Camera").GetComponent<Camera>().orthographicSize = 75.5f;
         GameObject PrivacyText = GameObject.Find("[UI] Main Menu/PrivacyButton/Text");
         GameObject TitleText = GameObject.Find("[UI] Main Menu/Title");
-        GameObject OtherAppButton = GameObject.Find("[UI] Main Menu/OtherAppButton");
         PrivacyText.transform.DOLocalMoveY(PrivacyText.transform.localPosition.y - 199f, 0f);
         TitleText.transform.DOLocalMoveY(TitleText.transform.localPosition.y - 132f, 0f);
         ErrorText.transform.DOLocalMoveY(Coins.transform.localPosition.y - 85f, 0f);
